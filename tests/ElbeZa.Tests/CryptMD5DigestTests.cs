@@ -36,6 +36,14 @@ namespace ElbeZa.Tests
 		}
 
 		[Fact]
+		public void HashesNonLatin1CredentialsAsUtf8WhenTheServerOffersIt()
+		{
+			string answer = Answer(Digest(Realm + ",qop=\"auth\",algorithm=md5-sess,charset=utf-8"), "chris", "s\u00e9cr\u00e9t\u20ac");
+
+			Assert.Contains("response=f7e891ff26928749aedfccd8ee7e94cd", answer);
+		}
+
+		[Fact]
 		public void FollowsTheChallengesQopAndCharset()
 		{
 			string integrity = Answer(Digest(Realm + ",qop=\"auth auth-int\",charset=utf-8"), "chris", "secret");

@@ -258,8 +258,8 @@ namespace ElbeZa.Security.Cryptography
 
 
 		/// <summary>
-		/// Text that survives a Latin-1 round trip passes through; other text needs a server
-		/// charset.
+		/// Text that survives a Latin-1 round trip gives its Latin-1 bytes; other text needs a server
+		/// charset and gives its UTF-8 bytes, each byte as one char.
 		/// </summary>
 		private string GetEncodedClientData(string s)
 		{
@@ -273,7 +273,7 @@ namespace ElbeZa.Security.Cryptography
 				{
 					throw new MD5DigestException(MD5DigestExceptionCause.InsufficientEncoding);
 				}
-				return s;
+				return ToWide(Encoding.UTF8.GetBytes(s));
 			}
 			else
 			{
