@@ -13,10 +13,12 @@ namespace ElbeZa.Tests
 	{
 		private const string Realm = "realm=\"elwood.innosoft.com\",nonce=\"OA6MG9tEQGm2hh\"";
 
+		private const string RfcChallenge = Realm + ",qop=\"auth\",algorithm=md5-sess,charset=utf-8";
+
 		[Fact]
 		public void AnswersTheRfcExample()
 		{
-			string answer = Answer(Digest(Realm + ",qop=\"auth\",algorithm=md5-sess,charset=utf-8"), "chris", "secret");
+			string answer = Answer(Digest(RfcChallenge), "chris", "secret");
 
 			Assert.StartsWith("charset=utf-8,", answer);
 			Assert.Contains("digest-uri=\"imap/elwood.innosoft.com\"", answer);
@@ -27,7 +29,7 @@ namespace ElbeZa.Tests
 		[Fact]
 		public void ChecksTheServerProof()
 		{
-			CryptMD5Digest digest = Digest(Realm + ",qop=\"auth\",algorithm=md5-sess,charset=utf-8");
+			CryptMD5Digest digest = Digest(RfcChallenge);
 			digest.DigestMD5("chris", "secret");
 
 			Assert.True(digest.CompareResponse(Base64("rspauth=ea40f60335c427b5527b84dbabcdfffd")));
@@ -38,7 +40,7 @@ namespace ElbeZa.Tests
 		[Fact]
 		public void HashesNonLatin1CredentialsAsUtf8WhenTheServerOffersIt()
 		{
-			string answer = Answer(Digest(Realm + ",qop=\"auth\",algorithm=md5-sess,charset=utf-8"), "chris", "s\u00e9cr\u00e9t\u20ac");
+			string answer = Answer(Digest(RfcChallenge), "chris", "s\u00e9cr\u00e9t\u20ac");
 
 			Assert.Contains("response=f7e891ff26928749aedfccd8ee7e94cd", answer);
 		}
@@ -53,9 +55,9 @@ namespace ElbeZa.Tests
 			Assert.DoesNotContain("qop=", noQop);
 
 			CryptMD5Digest latin1 = Digest(Realm + ",qop=\"auth\"");
-			byte[] bytes = Convert.FromBase64String(latin1.DigestMD5("chr\u00efs", "secret"));
-			Assert.DoesNotContain("charset=", Encoding.Latin1.GetString(bytes));
-			Assert.Contains("username=\"chr\u00efs\"", Encoding.Latin1.GetString(bytes));
+			string latin1Answer = Encoding.Latin1.GetString(Convert.FromBase64String(latin1.DigestMD5("chr\u00efs", "secret")));
+			Assert.DoesNotContain("charset=", latin1Answer);
+			Assert.Contains("username=\"chr\u00efs\"", latin1Answer);
 		}
 
 		[Fact]
