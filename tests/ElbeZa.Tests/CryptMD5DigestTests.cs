@@ -51,6 +51,9 @@ namespace ElbeZa.Tests
 			string integrity = Answer(Digest(Realm + ",qop=\"auth auth-int\",charset=utf-8"), "chris", "secret");
 			Assert.Contains("response=89fdc8198a2499ec4b6d0045c00ae24a,qop=auth-int", integrity);
 
+			string quotedList = Answer(Digest(Realm + ",qop=\"auth,auth-int\",charset=utf-8"), "chris", "secret");
+			Assert.Contains("response=89fdc8198a2499ec4b6d0045c00ae24a,qop=auth-int", quotedList);
+
 			string noQop = Answer(Digest(Realm + ",charset=utf-8"), "chris", "secret");
 			Assert.DoesNotContain("qop=", noQop);
 

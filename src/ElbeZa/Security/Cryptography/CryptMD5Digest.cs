@@ -3,6 +3,7 @@ using System.Collections;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace ElbeZa.Security.Cryptography
 {
@@ -48,7 +49,8 @@ namespace ElbeZa.Security.Cryptography
 	internal class CryptMD5Digest
 	{
 		/// <summary>
-		/// data is the base64 challenge; bytes become chars one-to-one before splitting on commas.
+		/// data is the base64 challenge; bytes become chars one-to-one before splitting on the commas
+		/// outside quotes.
 		/// </summary>
 		public CryptMD5Digest(string data, string service)
 		{
@@ -58,7 +60,7 @@ namespace ElbeZa.Security.Cryptography
 			_server_response = "";
 			byte[] bytes = Convert.FromBase64String(data);
 			_digestChallenge = ToWide(bytes);
-			_digestData = _digestChallenge.Split(',');
+			_digestData = Regex.Split(_digestChallenge, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
 			_service = service;
 			RandomNumberGenerator randomNumberGenerator = RandomNumberGenerator.Create();
 			byte[] bytes2 = new byte[16];
@@ -294,6 +296,7 @@ namespace ElbeZa.Security.Cryptography
 			}
 			char[] separator = new char[]
 			{
+				',',
 				' ',
 				'\t',
 				'\r',
