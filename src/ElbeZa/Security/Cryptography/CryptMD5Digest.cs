@@ -63,15 +63,15 @@ namespace ElbeZa.Security.Cryptography
 			_digestData = Regex.Split(_digestChallenge, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
 			_service = service;
 			RandomNumberGenerator randomNumberGenerator = RandomNumberGenerator.Create();
-			byte[] bytes2 = new byte[16];
-			randomNumberGenerator.GetBytes(bytes2);
-			Guid guid = new Guid(bytes2);
+			byte[] randomBytes = new byte[16];
+			randomNumberGenerator.GetBytes(randomBytes);
+			Guid guid = new Guid(randomBytes);
 			// The client nonce takes the server nonce's length. Three GUID strings without dashes
 			// give 96 hex digits; a 28-char nonce keeps the first 28. No nonce gives an empty
 			// cnonce, which is then not sent.
 			int length = DigestValue("nonce").Length;
-			string text = guid.ToString() + guid.ToString() + guid.ToString();
-			_cnonce_value = text.Replace("-", "").Substring(0, length);
+			string threeGuids = guid.ToString() + guid.ToString() + guid.ToString();
+			_cnonce_value = threeGuids.Replace("-", "").Substring(0, length);
 			// Ranks quality-of-protection tokens, ignoring case; GetQop keeps the highest.
 			_qopLevel = new Hashtable(new CaseInsensitiveHashCodeProvider(CultureInfo.InvariantCulture), new CaseInsensitiveComparer(CultureInfo.InvariantCulture));
 			_qopLevel.Add("auth", 1);
@@ -87,20 +87,20 @@ namespace ElbeZa.Security.Cryptography
 		public bool CompareResponse(string data)
 		{
 			byte[] bytes = Convert.FromBase64String(data);
-			string text = ToWide(bytes);
-			int num = text.IndexOf("rspauth");
-			if (num < 0)
+			string reply = ToWide(bytes);
+			int index = reply.IndexOf("rspauth");
+			if (index < 0)
 			{
 				return false;
 			}
 			// Search starts past the seven letters of "rspauth".
-			num = text.IndexOf("=", num + 7);
-			if (num < 0)
+			index = reply.IndexOf("=", index + 7);
+			if (index < 0)
 			{
 				return false;
 			}
-			string text2 = text.Substring(num + 1);
-			return text2 == _server_response;
+			string proof = reply.Substring(index + 1);
+			return proof == _server_response;
 		}
 
 
@@ -111,54 +111,54 @@ namespace ElbeZa.Security.Cryptography
 		public string DigestMD5(string username, string password)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			string text = DigestValue("charset");
-			string text2 = DigestValue("authzid");
-			string text3 = DigestValue("realm");
-			string text4 = DigestValue("nonce");
-			string text5 = _cnonce_value;
+			string charset = DigestValue("charset");
+			string authzid = DigestValue("authzid");
+			string realm = DigestValue("realm");
+			string nonce = DigestValue("nonce");
+			string cnonce = _cnonce_value;
 			string qop = GetQop();
-			string text6 = _service + "/" + text3;
-			string text7 = "00000001";
-			string text8 = DigestValue("cipher");
+			string digestUri = _service + "/" + realm;
+			string nonceCount = "00000001";
+			string cipher = DigestValue("cipher");
 			// Also stores the expected server proof for CompareResponse.
-			string text9 = DigestResponse(username, password);
-			if (text.Length > 0)
+			string response = DigestResponse(username, password);
+			if (charset.Length > 0)
 			{
-				stringBuilder.Append("charset=" + text + ",");
+				stringBuilder.Append("charset=" + charset + ",");
 			}
 			stringBuilder.Append("username=\"" + username + "\"");
-			if (text3.Length > 0)
+			if (realm.Length > 0)
 			{
-				stringBuilder.Append(",realm=\"" + text3 + "\"");
+				stringBuilder.Append(",realm=\"" + realm + "\"");
 			}
-			if (text4.Length > 0)
+			if (nonce.Length > 0)
 			{
-				stringBuilder.Append(",nonce=\"" + text4 + "\"");
+				stringBuilder.Append(",nonce=\"" + nonce + "\"");
 			}
-			if (text7.Length > 0)
+			if (nonceCount.Length > 0)
 			{
-				stringBuilder.Append(",nc=" + text7);
+				stringBuilder.Append(",nc=" + nonceCount);
 			}
-			if (text5.Length > 0)
+			if (cnonce.Length > 0)
 			{
-				stringBuilder.Append(",cnonce=\"" + text5 + "\"");
+				stringBuilder.Append(",cnonce=\"" + cnonce + "\"");
 			}
-			if (text6.Length > 0)
+			if (digestUri.Length > 0)
 			{
-				stringBuilder.Append(",digest-uri=\"" + text6 + "\"");
+				stringBuilder.Append(",digest-uri=\"" + digestUri + "\"");
 			}
-			stringBuilder.Append(",response=" + text9);
+			stringBuilder.Append(",response=" + response);
 			if (qop.Length > 0)
 			{
 				stringBuilder.Append(",qop=" + qop);
 			}
-			if (text8.Length > 0)
+			if (cipher.Length > 0)
 			{
-				stringBuilder.Append(",cipher=" + text8);
+				stringBuilder.Append(",cipher=" + cipher);
 			}
-			if (text2.Length > 0)
+			if (authzid.Length > 0)
 			{
-				stringBuilder.Append(",authzid=\"" + text2 + "\"");
+				stringBuilder.Append(",authzid=\"" + authzid + "\"");
 			}
 			return EncodeDigestMD5(stringBuilder.ToString());
 		}
@@ -166,55 +166,55 @@ namespace ElbeZa.Security.Cryptography
 
 		private string DigestResponse(string username, string password)
 		{
-			MD5 mD = MD5.Create();
-			string text = DigestValue("authzid");
-			string text2 = DigestValue("realm");
-			string text3 = DigestValue("nonce");
-			string text4 = _cnonce_value;
-			string text5 = "00000001";
-			string text6 = _service + "/" + text2;
+			MD5 md5 = MD5.Create();
+			string authzid = DigestValue("authzid");
+			string realm = DigestValue("realm");
+			string nonce = DigestValue("nonce");
+			string cnonce = _cnonce_value;
+			string nonceCount = "00000001";
+			string digestUri = _service + "/" + realm;
 			string qop = GetQop();
 			// Throws when a name or password has non-Latin-1 characters and the server named no
 			// charset.
 			username = GetEncodedClientData(username);
 			password = GetEncodedClientData(password);
-			string text7 = username + ":" + text2 + ":" + password;
+			string a1 = username + ":" + realm + ":" + password;
 			// A1 continues from the raw 16-byte hash as chars, not from hex.
-			byte[] array = mD.ComputeHash(ToNarrow(text7));
-			text7 = ToWide(array);
-			text7 = text7 + ":" + text3 + ":" + text4;
-			if (text.Length > 0)
+			byte[] hash = md5.ComputeHash(ToNarrow(a1));
+			a1 = ToWide(hash);
+			a1 = a1 + ":" + nonce + ":" + cnonce;
+			if (authzid.Length > 0)
 			{
-				text7 = text7 + ":" + text;
+				a1 = a1 + ":" + authzid;
 			}
-			string text8 = null;
-			string text9 = null;
+			string a2 = null;
+			string serverA2 = null;
 			string level = qop.ToLower(CultureInfo.InvariantCulture);
 			// The two stronger levels append a fixed all-zero field to both A2 strings.
 			if (level == "auth-int" || level == "auth-conf")
 			{
-				text8 = "AUTHENTICATE:" + text6 + ":00000000000000000000000000000000";
-				text9 = ":" + text6 + ":00000000000000000000000000000000";
+				a2 = "AUTHENTICATE:" + digestUri + ":00000000000000000000000000000000";
+				serverA2 = ":" + digestUri + ":00000000000000000000000000000000";
 			}
 			else
 			{
-				text8 = "AUTHENTICATE:" + text6;
-				text9 = ":" + text6;
+				a2 = "AUTHENTICATE:" + digestUri;
+				serverA2 = ":" + digestUri;
 			}
-			array = mD.ComputeHash(ToNarrow(text7));
-			text7 = ToHexString(array);
-			array = mD.ComputeHash(ToNarrow(text8));
-			text8 = ToHexString(array);
-			array = mD.ComputeHash(ToNarrow(text9));
-			text9 = ToHexString(array);
-			string text10 = text7 + ":" + text3 + ":" + text5 + ":" + text4 + ":" + qop + ":" + text8;
-			array = mD.ComputeHash(ToNarrow(text10));
-			text10 = ToHexString(array);
+			hash = md5.ComputeHash(ToNarrow(a1));
+			a1 = ToHexString(hash);
+			hash = md5.ComputeHash(ToNarrow(a2));
+			a2 = ToHexString(hash);
+			hash = md5.ComputeHash(ToNarrow(serverA2));
+			serverA2 = ToHexString(hash);
+			string response = a1 + ":" + nonce + ":" + nonceCount + ":" + cnonce + ":" + qop + ":" + a2;
+			hash = md5.ComputeHash(ToNarrow(response));
+			response = ToHexString(hash);
 			// Same inputs as the response; only A2 lacks the AUTHENTICATE prefix.
-			_server_response = text7 + ":" + text3 + ":" + text5 + ":" + text4 + ":" + qop + ":" + text9;
-			array = mD.ComputeHash(ToNarrow(_server_response));
-			_server_response = ToHexString(array);
-			return text10;
+			_server_response = a1 + ":" + nonce + ":" + nonceCount + ":" + cnonce + ":" + qop + ":" + serverA2;
+			hash = md5.ComputeHash(ToNarrow(_server_response));
+			_server_response = ToHexString(hash);
+			return response;
 		}
 
 
@@ -222,27 +222,27 @@ namespace ElbeZa.Security.Cryptography
 		/// Value of the first field whose text contains the name, ignoring case. A leading quote
 		/// drops the first and last chars. No match or no '=' gives empty.
 		/// </summary>
-		private string DigestValue(string command)
+		private string DigestValue(string name)
 		{
-			command = command.ToUpper(CultureInfo.InvariantCulture);
-			string[] array = _digestData;
-			for (int i = 0; i < array.Length; i++)
+			name = name.ToUpper(CultureInfo.InvariantCulture);
+			string[] fields = _digestData;
+			for (int i = 0; i < fields.Length; i++)
 			{
-				string text = array[i];
-				string text2 = text.ToUpper(CultureInfo.InvariantCulture);
-				if (text2.IndexOf(command) >= 0)
+				string field = fields[i];
+				string upperField = field.ToUpper(CultureInfo.InvariantCulture);
+				if (upperField.IndexOf(name) >= 0)
 				{
-					int num = text.IndexOf("=");
-					if (num <= 0)
+					int equalsIndex = field.IndexOf("=");
+					if (equalsIndex <= 0)
 					{
 						return "";
 					}
-					string text3 = text.Substring(num + 1);
-					if (text3.IndexOf("\"") == 0)
+					string value = field.Substring(equalsIndex + 1);
+					if (value.IndexOf("\"") == 0)
 					{
-						return text3.Substring(1, text3.Length - 2);
+						return value.Substring(1, value.Length - 2);
 					}
-					return text3;
+					return value;
 				}
 			}
 			return "";
@@ -251,9 +251,9 @@ namespace ElbeZa.Security.Cryptography
 
 		private string EncodeDigestMD5(string digest)
 		{
-			string text = DigestValue("charset");
+			string charset = DigestValue("charset");
 			// Any announced charset switches the whole response to UTF-8; otherwise Latin-1.
-			string name = (text.Length != 0) ? "utf-8" : "iso-8859-1";
+			string name = (charset.Length != 0) ? "utf-8" : "iso-8859-1";
 			byte[] bytes = Encoding.GetEncoding(name).GetBytes(digest);
 			return Convert.ToBase64String(bytes, 0, bytes.Length);
 		}
@@ -267,11 +267,11 @@ namespace ElbeZa.Security.Cryptography
 		{
 			Encoding encoding = Encoding.GetEncoding("iso-8859-1");
 			byte[] bytes = encoding.GetBytes(s);
-			string @string = encoding.GetString(bytes, 0, bytes.Length);
-			if (@string != s)
+			string roundTrip = encoding.GetString(bytes, 0, bytes.Length);
+			if (roundTrip != s)
 			{
-				string text = DigestValue("charset");
-				if (text.Length <= 0)
+				string charset = DigestValue("charset");
+				if (charset.Length <= 0)
 				{
 					throw new MD5DigestException(MD5DigestExceptionCause.InsufficientEncoding);
 				}
@@ -289,10 +289,10 @@ namespace ElbeZa.Security.Cryptography
 		/// </summary>
 		private string GetQop()
 		{
-			string text = DigestValue("qop");
-			if (text.Length == 0)
+			string offered = DigestValue("qop");
+			if (offered.Length == 0)
 			{
-				return text;
+				return offered;
 			}
 			char[] separator = new char[]
 			{
@@ -302,32 +302,32 @@ namespace ElbeZa.Security.Cryptography
 				'\r',
 				'\n'
 			};
-			string[] array = text.Split(separator);
-			string text2 = "";
-			int num = 0;
-			string[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			string[] tokens = offered.Split(separator);
+			string best = "";
+			int bestLevel = 0;
+			string[] offeredTokens = tokens;
+			for (int i = 0; i < offeredTokens.Length; i++)
 			{
-				string text3 = array2[i];
-				if (text3.Length > 0)
+				string token = offeredTokens[i];
+				if (token.Length > 0)
 				{
-					object obj = _qopLevel[text3];
-					if (obj != null)
+					object level = _qopLevel[token];
+					if (level != null)
 					{
-						int num2 = (int)obj;
-						if (num2 > num)
+						int tokenLevel = (int)level;
+						if (tokenLevel > bestLevel)
 						{
-							text2 = text3;
-							num = num2;
+							best = token;
+							bestLevel = tokenLevel;
 						}
 					}
 				}
 			}
-			if (num == 0)
+			if (bestLevel == 0)
 			{
 				throw new MD5DigestException(MD5DigestExceptionCause.NoQopValueRecognized);
 			}
-			return text2;
+			return best;
 		}
 
 
@@ -342,12 +342,12 @@ namespace ElbeZa.Security.Cryptography
 		/// </summary>
 		private static byte[] ToNarrow(string wide)
 		{
-			byte[] array = new byte[wide.Length];
+			byte[] narrow = new byte[wide.Length];
 			for (int i = 0; i < wide.Length; i++)
 			{
-				array[i] = (byte)wide[i];
+				narrow[i] = (byte)wide[i];
 			}
-			return array;
+			return narrow;
 		}
 
 
@@ -356,12 +356,12 @@ namespace ElbeZa.Security.Cryptography
 		/// </summary>
 		private static string ToWide(byte[] narrow)
 		{
-			char[] array = new char[narrow.Length];
+			char[] wide = new char[narrow.Length];
 			for (int i = 0; i < narrow.Length; i++)
 			{
-				array[i] = (char)narrow[i];
+				wide[i] = (char)narrow[i];
 			}
-			return new string(array);
+			return new string(wide);
 		}
 
 		private readonly Hashtable _qopLevel;
