@@ -99,8 +99,7 @@ namespace ElbeZa.Security.Cryptography
 			{
 				return false;
 			}
-			string proof = reply.Substring(index + 1);
-			return proof == _server_response;
+			return reply.Substring(index + 1) == _server_response;
 		}
 
 
@@ -187,8 +186,8 @@ namespace ElbeZa.Security.Cryptography
 			{
 				a1 = a1 + ":" + authzid;
 			}
-			string a2 = null;
-			string serverA2 = null;
+			string a2;
+			string serverA2;
 			string level = qop.ToLower(CultureInfo.InvariantCulture);
 			// The two stronger levels append a fixed all-zero field to both A2 strings.
 			if (level == "auth-int" || level == "auth-conf")
@@ -225,10 +224,8 @@ namespace ElbeZa.Security.Cryptography
 		private string DigestValue(string name)
 		{
 			name = name.ToUpper(CultureInfo.InvariantCulture);
-			string[] fields = _digestData;
-			for (int i = 0; i < fields.Length; i++)
+			foreach (string field in _digestData)
 			{
-				string field = fields[i];
 				string upperField = field.ToUpper(CultureInfo.InvariantCulture);
 				if (upperField.IndexOf(name) >= 0)
 				{
@@ -305,10 +302,8 @@ namespace ElbeZa.Security.Cryptography
 			string[] tokens = offered.Split(separator);
 			string best = "";
 			int bestLevel = 0;
-			string[] offeredTokens = tokens;
-			for (int i = 0; i < offeredTokens.Length; i++)
+			foreach (string token in tokens)
 			{
-				string token = offeredTokens[i];
 				if (token.Length > 0)
 				{
 					object level = _qopLevel[token];
